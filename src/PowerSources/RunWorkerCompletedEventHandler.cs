@@ -1,0 +1,7 @@
+namespace DRAVEVIO.Robotics.AW.PowerSources
+{
+    /// <summary>
+    /// The RunWorkerCompleted event handler
+    /// </summary>
+    public delegate void RunWorkerCompletedEventHandler(object sender, RunWorkerCompletedEventArgs re);
+}
