@@ -45,7 +45,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 			{
 				using(FileSystemHelper fileSystemHelper = new FileSystemHelper())
 				{
-					string homeFolder		= fileSystemHelper.HomePath    + "/HOME/" + ConfigFolderName;
+					string homeFolder		= fileSystemHelper.HomePath    + '/' + ConfigFolderName;
 					string homeFileNameAndPath	= homeFolder + '/' + FileName;
 					string localFileNameAndPath	= GetLocalFileNameAndPath();
 					string fileName			= fileSystemHelper.ReleasePath + "/options/arc/WeldEquip/PWS/IntPS/tps/" + FileName;

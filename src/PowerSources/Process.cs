@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DRAVEVIO.Robotics.Controllers;
-using DRAVEVIO.Robotics.Controllers.EventLogDomain;
 using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Controllers.MotionDomain;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
@@ -143,6 +142,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                 if (_InternalProcess == null)
                 {
                     _InternalProcess = new ProcessInternal();
+                    SetPluginManager(new PluginManager());
                 }
                 _RefCount++;
             }
@@ -489,13 +489,13 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                     newWeldSystem = _integratedPSConfig.WeldUnitMap.GetWeldSystem(_selectedMechanicalUnit, _selectedArcSystem);
                     if (ActiveWeldSystem.Definition.Equals(newWeldSystem))
                     {
-                        // The flag is true only on a transition: running goes to Active, stopped
+                        // The flag is true only on a transition: running goes to Connected, stopped
                         // goes to Disconnected. A repeat of the current state does nothing.
-                        OnActiveWeldSystemStateChanged = running ? _activeWeldSystem.IoState != IOState.Active : _activeWeldSystem.IoState != IOState.Disconnected;
+                        OnActiveWeldSystemStateChanged = running ? _activeWeldSystem.IoState != IOState.Connected : _activeWeldSystem.IoState != IOState.Disconnected;
                         // The state is written through the field. Assigning a member of the struct
                         // returned by the property would not compile.
                         if (OnActiveWeldSystemStateChanged)
-                            _activeWeldSystem.IoState = running ? IOState.Active : IOState.Disconnected;
+                            _activeWeldSystem.IoState = running ? IOState.Connected : IOState.Disconnected;
                     }
                 }
 
@@ -534,7 +534,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 
         /// <summary>
         /// When newWeldSystem is true, the I/O unit subscription also moves to the new definition's
-        /// unit. The first plugin in AppPlugins that reports Active or Disconnected wins. With no
+        /// unit. The first plugin in AppPlugins that reports Connected or Disconnected wins. With no
         /// match, the plugin is null and the state is Unknown.
         /// </summary>
         private void UpdateActiveWeldSystem(bool newWeldSystem)
@@ -564,7 +564,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                             foreach (IIntegratedPSView plugin in _pluginManager.AppPlugins)
                             {
                                 pluginState = plugin.IsCompatible(weldSystemDefinition);
-                                if (pluginState == IOState.Active || pluginState == IOState.Disconnected)
+                                if (pluginState == IOState.Connected || pluginState == IOState.Disconnected)
                                 {
                                     newPlugin = plugin;
                                     ioState = pluginState;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DRAVEVIO.Robotics;
-using DRAVEVIO.Robotics.TPU;
-using TPU = DRAVEVIO.Robotics.TPU;
 
 namespace DRAVEVIO.Robotics.AW.PowerSources
 {

@@ -9,7 +9,6 @@ using DRAVEVIO.Robotics.AW.Devices;
 using DRAVEVIO.Robotics.AW.PowerSources;
 
 using DRAVEVIO.Robotics;
-using DRAVEVIO.Robotics.TPU;
 using DRAVEVIO.Robotics.Taf;
 using DRAVEVIO.Robotics.Taf.Base;
 using DRAVEVIO.Robotics.Tps.Resources;
@@ -17,10 +16,7 @@ using DRAVEVIO.Robotics.Tps.Windows.Forms;
 
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
-using DRAVEVIO.Robotics.Controllers.Discovery;
-using DRAVEVIO.Robotics.AW.NetworkServices;
 
-using TPU = DRAVEVIO.Robotics.TPU;
 using DRAVEVIO.Robotics.Controllers.FileSystemDomain;
 
 using MenuItem = DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem;
@@ -622,7 +618,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
       }
     }
 
-    private void _dataModifierView_Closed(object sender, EventArgs e)
+    protected void _dataModifierView_Closed(object sender, EventArgs e)
     {
       _controller.Rapid.ExecutionStatusChanged += new ExecutionStatusChangedEventHandler(Rapid_ExecutionStatusChanged);
       UpdateAvailableSchedules();
