@@ -52,6 +52,18 @@ namespace DRAVEVIO.Robotics.AW.Tests
             SimulatedController.SetConfiguration("EIO/EIO_SIGNAL/" + name + "/DeviceMap", deviceMap);
         }
 
+        /// <summary>
+        /// Gives the controller new, empty system and release folders on this machine's disk and
+        /// returns the folder that holds them.
+        /// </summary>
+        public static string Folders()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+            SimulatedController.SystemPath = SimulatedController.RemoteDirectory = System.IO.Directory.CreateDirectory(root + "/SYSTEM").FullName;
+            SimulatedController.ReleasePath = System.IO.Directory.CreateDirectory(root + "/RELEASE").FullName;
+            return root;
+        }
+
         /// <summary>Selects a robot's weld system the way the weld program does.</summary>
         public static void Select(string task, int system)
         {
