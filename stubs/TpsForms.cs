@@ -141,12 +141,16 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
     public int SelectedIndex
     {
-      get { return SelectedIndices.Count > 0 ? SelectedIndices[0] : -1; }
+      get
+      {
+        foreach (System.Windows.Forms.ListViewItem item in Items)
+          if (item.Selected) return item.Index;
+        return -1;
+      }
       set
       {
-        SelectedIndices.Clear();
-        if (value >= 0 && value < Items.Count)
-          Items[value].Selected = true;
+        foreach (System.Windows.Forms.ListViewItem item in Items)
+          item.Selected = item.Index == value;
       }
     }
 

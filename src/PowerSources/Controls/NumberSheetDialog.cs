@@ -417,7 +417,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
         _controller.Rapid.ExecutionStatusChanged += new ExecutionStatusChangedEventHandler(Rapid_ExecutionStatusChanged);
         Invalidate();
       }
-      else
+      else if (_controller != null)
       {
         _controller.Rapid.ExecutionStatusChanged -= new ExecutionStatusChangedEventHandler(Rapid_ExecutionStatusChanged);
       }
@@ -444,7 +444,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
       {
         // BeginInvoke queues the refresh onto the dialog's UI thread, so the event's thread never
         // touches the controls. Only the Stopped status triggers it.
-        BeginInvoke(new EventHandler(RapidExecutionStopped), new Object[] { });
+        BeginInvoke(new EventHandler(RapidExecutionStopped), new Object[] { this, EventArgs.Empty });
       }
     }
 
