@@ -4,13 +4,22 @@ using System.Windows.Forms;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {
-  /// <summary>A button that draws UpImage, and DownImage while it is pressed.</summary>
+  /// <summary>A button of its UpImage's size that draws UpImage, and DownImage while it is pressed.</summary>
   public class TpsCtrlPicButtonEx : System.Windows.Forms.Button
   {
     private Image _upImage, _downImage;
     private bool _down;
 
-    public Image UpImage { get { return _upImage; } set { _upImage = value; Invalidate(); } }
+    public Image UpImage
+    {
+      get { return _upImage; }
+      set
+      {
+        _upImage = value;
+        if (value != null) Size = value.Size;
+        Invalidate();
+      }
+    }
     public Image DownImage { get { return _downImage; } set { _downImage = value; Invalidate(); } }
 
     protected override void OnMouseDown(MouseEventArgs e)
