@@ -19,7 +19,7 @@ namespace DRAVEVIO.Robotics.AW.Tests
         public void StripNamesTheActiveSystemsUnitOnceOneIsSelected()
         {
             Cell.Configure();
-            using (Form screen = Ui.Screen("Cell 1"))
+            Form screen = Ui.Screen("Cell 1");
             using (IntegratedPowerSourceProgressWindow window = new IntegratedPowerSourceProgressWindow { Message = "Saving schedules", Maximum = 10, Value = 4 })
             {
                 window.Parent = screen;
@@ -52,7 +52,7 @@ namespace DRAVEVIO.Robotics.AW.Tests
         [Fact]
         public void OkAndCancelCloseThePadUnlessClosingIsCancelled()
         {
-            using (Form screen = Ui.Screen("Cell 1"))
+            Form screen = Ui.Screen("Cell 1");
             using (IntegratedPowerSourceNumPad pad = new IntegratedPowerSourceNumPad())
             {
                 int closed = 0;
@@ -81,7 +81,7 @@ namespace DRAVEVIO.Robotics.AW.Tests
         [Fact]
         public void SplashShowsOnTopCentresAndCloses()
         {
-            using (Form screen = Ui.Screen("Cell 1"))
+            Form screen = Ui.Screen("Cell 1");
             using (IntegratedPowerSourceInfoSplash splash = new IntegratedPowerSourceInfoSplash { Text = "Power source updated" })
             {
                 new Label { Parent = screen, Bounds = new Rectangle(0, 0, 640, 480) };
@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.AW.Tests
         [Fact]
         public void ClicksDropTheListAndSelectAnotherItem()
         {
-            using (Form screen = Ui.Screen("Cell 1"))
+            Form screen = Ui.Screen("Cell 1");
             using (TpsCtrlDropDownMenu menu = new TpsCtrlDropDownMenu())
             {
                 Bitmap up = new Bitmap(100, 80), down = new Bitmap(100, 80);

@@ -96,7 +96,6 @@ namespace DRAVEVIO.Robotics.AW.Tests
         public void Dispose()
         {
             _dialog.Dispose();
-            _screen.Dispose();
         }
 
         private bool Enabled(string menuItem)

@@ -9,13 +9,27 @@ namespace DRAVEVIO.Robotics.AW.Tests
     /// <summary>Drives Windows Forms as a user would: finds controls, clicks, taps and looks.</summary>
     internal static class Ui
     {
-        /// <summary>A window standing for the pendant's 640 x 480 screen.</summary>
+        private static Form _screen;
+
+        /// <summary>
+        /// A new window standing for the pendant's 640 x 480 screen, in place of the last test's.
+        /// Under Mono and Xvfb a window shown just after others were closed is now and then left
+        /// without its handle, hidden; such a window is given up and another one shown.
+        /// </summary>
         public static Form Screen(string text)
         {
-            Form screen = new Form { ClientSize = new Size(640, 480), Text = text, StartPosition = FormStartPosition.Manual };
-            screen.Show();
-            Application.DoEvents();
-            return screen;
+            for (int attempt = 0; attempt < 10; attempt++)
+            {
+                if (_screen != null)
+                    _screen.Dispose();
+                Pump();
+                _screen = new Form { ClientSize = new Size(640, 480), Text = text, StartPosition = FormStartPosition.Manual };
+                _screen.Show();
+                Pump();
+                if (_screen.IsHandleCreated && _screen.Visible)
+                    break;
+            }
+            return _screen;
         }
 
         /// <summary>Lets the window's queued work run.</summary>
@@ -49,7 +63,11 @@ namespace DRAVEVIO.Robotics.AW.Tests
 
         public static void Click(Control root, string text)
         {
-            ButtonOf(root, text).PerformClick();
+            System.Windows.Forms.Button button = ButtonOf(root, text);
+            // The X server may still be mapping the window; a hidden button takes no click.
+            for (int i = 0; i < 100 && !button.CanSelect && button.Enabled; i++)
+                Pump();
+            button.PerformClick();
             Application.DoEvents();
         }
 
