@@ -24,18 +24,20 @@ namespace DRAVEVIO.Robotics.AW.Tests
         }
     }
 
-    /// <summary>A package's schedule manager over schedules held in a list.</summary>
+    /// <summary>
+    /// A package's schedule manager over schedules held in a list that the power source's other
+    /// users may change too; the dialog shows that list itself.
+    /// </summary>
     public class ScheduleManager : NumberSheetDialog
     {
-        public readonly List<ScheduleInformation> Schedules = new List<ScheduleInformation>();
+        public readonly ScheduleInformationList Schedules = new ScheduleInformationList();
         public readonly List<string> Calls = new List<string>();
         public ScheduleEditor Editor;
 
         protected override bool UpdateSchedules()
         {
-            ScheduleInformationList list = new ScheduleInformationList();
-            list.AddRange(Schedules.OrderBy(s => s.StartNumber).Select(s => new ScheduleInformation(s.StartNumber, s.EndNumber)));
-            DisplaySchedules(list);
+            Schedules.Sort((a, b) => a.StartNumber - b.StartNumber);
+            DisplaySchedules(Schedules);
             return true;
         }
 
@@ -200,15 +202,14 @@ namespace DRAVEVIO.Robotics.AW.Tests
         [Fact]
         public void WithEveryNumberUsedNewShowsTheMemoryFullMessage()
         {
-            _dialog.Schedules.AddRange(new[] { new ScheduleInformation(5, 6), new ScheduleInformation(8, 9) });
-            SimulatedController.SetExecutionStatus(ExecutionStatus.Stopped);
-            Ui.Pump();
-            Assert.False(Enabled("New"));
-            Ui.ButtonOf(_dialog, "New").Enabled = true;
+            // Another user of the power source fills its memory while the program runs.
+            _dialog.Schedules.Insert(2, new ScheduleInformation(5, 6));
+            _dialog.Schedules.Add(new ScheduleInformation(8, 9));
             Ui.Click(_dialog, "New");
             Assert.Equal("The schedule memory is full.", Ui.Answer(_dialog, DialogResult.OK));
             Assert.Null(_dialog.Pad);
             Assert.Equal("Schedules of Cell 1", _dialog.Text);
+            Assert.False(Enabled("New"));
         }
     }
 }
