@@ -2,7 +2,6 @@
 // status, read from the SimulatedController. Not the maker's SDK.
 using System;
 using System.Globalization;
-using System.Linq;
 
 namespace DRAVEVIO.Robotics.Controllers.RapidDomain
 {
@@ -38,11 +37,6 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
     public IRapidData this[int index1, int index2] { get { return RapidValue.Of(_items.GetValue(index1 - 1, index2 - 1)); } }
 
     internal IRapidData ItemAt(int index) { return RapidValue.Of(_items.GetValue(index - 1)); }
-
-    public override string ToString()
-    {
-      return "[" + string.Join(",", _items.Cast<object>().Select(i => RapidValue.Of(i).ToString())) + "]";
-    }
   }
 
   public class DataValueChangedEventArgs : EventArgs { }

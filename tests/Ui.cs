@@ -63,11 +63,7 @@ namespace DRAVEVIO.Robotics.AW.Tests
 
         public static void Click(Control root, string text)
         {
-            System.Windows.Forms.Button button = ButtonOf(root, text);
-            // The X server may still be mapping the window; a hidden button takes no click.
-            for (int i = 0; i < 100 && !button.CanSelect && button.Enabled; i++)
-                Pump();
-            button.PerformClick();
+            ButtonOf(root, text).PerformClick();
             Application.DoEvents();
         }
 
