@@ -1,5 +1,6 @@
 // Stand-in for the robot controller SDK's file system: the controller's files are this machine's
-// disk, relative paths start at the SimulatedController's RemoteDirectory. Not the maker's SDK.
+// disk, relative paths start at the SimulatedController's RemoteDirectory, and a relative
+// RemoteDirectory at its SystemPath. Not the maker's SDK.
 using System.IO;
 
 namespace DRAVEVIO.Robotics.Controllers.FileSystemDomain
@@ -16,7 +17,7 @@ namespace DRAVEVIO.Robotics.Controllers.FileSystemDomain
 
     private string Remote(string path)
     {
-      return Path.Combine(RemoteDirectory, path);
+      return Path.Combine(SimulatedController.SystemPath, RemoteDirectory, path);
     }
 
     public bool Exists(string path)

@@ -137,6 +137,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
     public bool SelectionEnabledOverScrollbuttons { get; set; }
 
+    /// <summary>Any view is laid out as a list, whose items take the width of the widest text.</summary>
+    public new View View { get { return base.View; } set { base.View = View.List; } }
+
     public bool ShowSelection { get { return !HideSelection; } set { HideSelection = !value; } }
 
     public int SelectedIndex
