@@ -28,10 +28,10 @@ namespace DRAVEVIO.Robotics.Controllers
     internal static event Action<Dcl.IOSystem.IOUnit> IOUnitChanged;
 
     /// <summary>The system folder on this machine's disk; HOME lies below it.</summary>
-    public static string SystemPath { get; set; } = "";
-    public static string ReleasePath { get; set; } = "";
+    public static string SystemPath { get; set; }
+    public static string ReleasePath { get; set; }
     /// <summary>The folder that relative paths of the controller's file system start from.</summary>
-    public static string RemoteDirectory { get; set; } = "";
+    public static string RemoteDirectory { get; set; }
 
     public static ControllerOperatingMode OperatingMode
     {
