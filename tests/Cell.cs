@@ -64,6 +64,17 @@ namespace DRAVEVIO.Robotics.AW.Tests
             return root;
         }
 
+        /// <summary>
+        /// Has create throw on a thread of its own, so that nothing keeps the half-built object for
+        /// the garbage collector to find.
+        /// </summary>
+        public static void FailToBuild(System.Action create)
+        {
+            System.Threading.Thread thread = new System.Threading.Thread(() => Xunit.Assert.ThrowsAny<System.Exception>(() => create()));
+            thread.Start();
+            thread.Join();
+        }
+
         /// <summary>Selects a robot's weld system the way the weld program does.</summary>
         public static void Select(string task, int system)
         {

@@ -52,9 +52,11 @@ namespace DRAVEVIO.Robotics.AW.Tests
             Cell.Folders();
             Directory.CreateDirectory(SimulatedController.ReleasePath + DefaultFolder);
             File.WriteAllText(SimulatedController.ReleasePath + DefaultFolder + ApplicationSettingsHandler.FileName,
-                "<ArcitecAppConfig>\n <PowerSource powerSourceCode=\"7\" productCode=\"1\">\n  <Tuning>\n   <Key>Trim</Key>\n  </Tuning>\n </PowerSource>\n</ArcitecAppConfig>");
+                "<ArcitecAppConfig><PowerSource powerSourceCode=\"7\" productCode=\"1\"><ViewGroup name=\"Basic\"><Key>Wire</Key><Key>Current</Key></ViewGroup><Tuning><Key>Trim</Key><Key>Arc</Key></Tuning></PowerSource></ArcitecAppConfig>");
             Assert.True(new ApplicationSettingsHandler().Load());
-            Assert.Equal(new[] { "Trim" }, new ApplicationSettingsHandler().GetConfig(7, 1).TuningKeys);
+            PowerSourceApplicationSettings loaded = new ApplicationSettingsHandler().GetConfig(7, 1);
+            Assert.Equal(new[] { "Arc", "Trim" }, loaded.TuningKeys);
+            Assert.Equal(new[] { "Current", "Wire" }, loaded.ViewGroups[0].VisibleKeys);
         }
 
         [Theory]
@@ -129,6 +131,10 @@ namespace DRAVEVIO.Robotics.AW.Tests
                 Assert.False(files.Download(files.HomePath + "/missing.txt", local + ".missing"));
                 Assert.False(File.Exists(local + ".missing"));
                 Assert.False(files.CreateDirectory(files.HomePath + "/backup"));
+                Assert.True(files.Upload(local, "plain.txt", true));
+                Assert.True(File.Exists(SimulatedController.SystemPath + "/plain.txt"));
+                Assert.True(files.Exists("plain.txt"));
+                Assert.True(files.Download("plain.txt", local + ".plain"));
                 Assert.Equal(SimulatedController.SystemPath, SimulatedController.RemoteDirectory);
             }
         }

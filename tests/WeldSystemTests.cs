@@ -55,6 +55,21 @@ namespace DRAVEVIO.Robotics.AW.Tests
             using (IntegratedPowerSourceConfig third = new IntegratedPowerSourceConfig())
                 Assert.Equal("PS22", third.WeldUnitMap.GetWeldSystem("ROB_2", 2).IoUnitName);
         }
+
+        [Fact]
+        public void AFailedBuildLeavesTheMapToTheLiveInstances()
+        {
+            // A controller without weld system data.
+            SimulatedController.Reset();
+            Cell.FailToBuild(() => new IntegratedPowerSourceConfig());
+            Cell.Configure();
+            using (IntegratedPowerSourceConfig config = new IntegratedPowerSourceConfig())
+            {
+                System.GC.Collect();
+                System.GC.WaitForPendingFinalizers();
+                Assert.NotNull(config.WeldUnitMap);
+            }
+        }
     }
 
     public class ConfigurationDatabaseHelperTests
@@ -129,6 +144,22 @@ namespace DRAVEVIO.Robotics.AW.Tests
                 Assert.Equal("PS21", process.ActiveWeldSystem.Definition.IoUnitName);
             }
         }
+
+        [Fact]
+        public void AProcessThatFailedToConnectLeavesTheSharedOneToTheLiveInstances()
+        {
+            Cell.Configure();
+            // Two robots in one task.
+            SimulatedController.AddMechanicalUnit("ROB_3", Controllers.MotionDomain.MechanicalUnitType.TcpRobot, "T_ROB1");
+            Cell.FailToBuild(() => new Process());
+            Cell.Configure();
+            using (Process process = new Process())
+            {
+                System.GC.Collect();
+                System.GC.WaitForPendingFinalizers();
+                Assert.Equal(IOState.Unknown, process.ActiveWeldSystem.IoState);
+            }
+        }
     }
 
     public class ExecutionHelperTests
@@ -158,6 +189,7 @@ namespace DRAVEVIO.Robotics.AW.Tests
 
                 helper.Deactivate();
                 SimulatedController.OperatingMode = ControllerOperatingMode.ManualNotVerified;
+                SimulatedController.SetTaskState("T_ROB1", ExecutionState.Stopped);
                 Assert.True(helper.InProduction);
                 Assert.Equal(3, changes);
             }

@@ -47,7 +47,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 							switch (reader.Name)
 							{
 								case "Key":
-									key = reader.ReadElementString();
+									key = reader.ReadString();
 
 									viewGroup.VisibleKeys.Add(key);
 									break;
@@ -86,7 +86,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 							switch (reader.Name)
 							{
 								case "Key":
-									key = reader.ReadElementString();
+									key = reader.ReadString();
 									tuningKeys.Add(key);
 									break;
 							}

@@ -89,8 +89,16 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 				{
 					eventArguments.Argument = _argument;
 					// Handlers run on the worker thread, so UI updates from them must be
-					// marshalled to the UI thread.
-					DoWork(this, eventArguments);
+					// marshalled to the UI thread. A handler that throws is logged, and the work
+					// still completes with the Result it left.
+					try
+					{
+						DoWork(this, eventArguments);
+					}
+					catch (Exception ex)
+					{
+						DRAVEVIO.Robotics.AW.Diagnostics.Debug.WriteLine(ex, this, "DoWorkDelegate");
+					}
 				}
 
 				if (RunWorkerCompleted != null)

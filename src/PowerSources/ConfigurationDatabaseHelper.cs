@@ -240,7 +240,8 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 		/// </summary>
 		private void Dispose(bool isDisposing)
 		{
-			if (!_isDisposed)
+			// The finalizer leaves the managed objects to their own finalizers.
+			if (!_isDisposed && isDisposing)
 			{
 				if (_config != null)
 				{

@@ -175,9 +175,8 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
         }
 
         /// <summary>
-        /// Makes _activeTask follow the active weld system's task and then optionally attaches the
-        /// state handler. Passing false still refreshes the task but leaves any existing handler in
-        /// place.
+        /// Makes _activeTask follow the active weld system's task and then attaches the state
+        /// handler, or with false refreshes the task and detaches it.
         /// </summary>
         private void SetTaskExecutionSubscription(bool activate)
         {
@@ -229,6 +228,10 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                             _activeTask.ExecutionStateChanged -= _activeTask_ExecutionStateChanged;
                             _activeTask.ExecutionStateChanged += _activeTask_ExecutionStateChanged;
                         }
+                    }
+                    else if (_activeTask != null)
+                    {
+                        _activeTask.ExecutionStateChanged -= _activeTask_ExecutionStateChanged;
                     }
                 }
             }

@@ -188,7 +188,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
           _controller.FileSystem.RemoteDirectory = directory;
           // False is also returned when the directory already exists, so false alone does not mean
           // the creation failed.
-          if (!_controller.FileSystem.Exists(dirPath))
+          if (!_controller.FileSystem.Exists(dirName))
           {
             return _controller.FileSystem.CreateDirectory(dirName).Exists;
           }
@@ -206,9 +206,10 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
     }
 
     /// <summary>
-    /// Splits at the last '/': "dir/sub/file.txt" gives "dir/sub" and "file.txt". With no '/', or
-    /// only a leading one, directory is the whole input and filename is empty. Null or empty input
-    /// still returns true.
+    /// Splits at the last '/': "dir/sub/file.txt" gives "dir/sub" and "file.txt". With no '/', the
+    /// file is in the current remote directory, which is given as directory. With only a leading
+    /// '/', directory is the whole input and filename is empty. Null or empty input still returns
+    /// true.
     /// </summary>
     private bool SplitRemoteFile(string remoteFile, out string directory, out string filename)
     {
@@ -226,6 +227,11 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
             filename = remoteFile.Substring(index + 1);
             directory = remoteFile.Substring(0, index);
           } 
+          else if (index < 0)
+          {
+            filename = remoteFile;
+            directory = _controller.FileSystem.RemoteDirectory;
+          }
         }
         return true;
       }
@@ -269,7 +275,8 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
       {
         if (!_disposed)
         {
-          if (_controller != null)
+          // The finalizer leaves the controller to its own finalizer.
+          if (disposing && _controller != null)
           {
             _controller.Dispose();
             _controller = null;

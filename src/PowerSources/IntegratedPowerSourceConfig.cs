@@ -18,7 +18,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
     /// Ref Count to check how many times it has been invoked.
     /// </summary>
     private static int _RefCount = 0;
-    private bool _isDisposed;
+    private bool _isDisposed = true;
     /// <summary>
     /// Shared map which holds the information of all weld systems
     /// </summary>
@@ -223,8 +223,8 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
         if ((--_RefCount <= 0) && _WeldUnitMap != null)
         {
           // The last instance to dispose clears the map, so the next constructor rebuilds it from
-          // the controller. Each instance decrements once, through either Dispose or the
-          // finalizer.
+          // the controller. Each built instance decrements once, through either Dispose or the
+          // finalizer; one whose constructor threw starts as disposed and never does.
           _WeldUnitMap = null;
         }
         _isDisposed = true;

@@ -77,6 +77,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
         /// </summary>
         private static int _RefCount = 0;
         private static ProcessInternal _InternalProcess = null;
+        private static readonly object _RefCountLock = new object();
         private bool _isDisposed = false;
 
         /// <summary>
@@ -138,16 +139,21 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
             try
             {
                 // Only the first instance connects to the controller; later ones reuse the shared
-                // object. If construction throws, the count is not incremented.
-                if (_InternalProcess == null)
+                // object. If construction throws, the count is not incremented and the instance
+                // counts as disposed, so its finalizer gives nothing back.
+                lock (_RefCountLock)
                 {
-                    _InternalProcess = new ProcessInternal();
-                    SetPluginManager(new PluginManager());
+                    if (_InternalProcess == null)
+                    {
+                        _InternalProcess = new ProcessInternal();
+                        SetPluginManager(new PluginManager());
+                    }
+                    _RefCount++;
                 }
-                _RefCount++;
             }
             catch (Exception ex)
             {
+                _isDisposed = true;
                 Diag.Debug.WriteLine(ex, this, "ctor()");
                 throw ex;
             }
@@ -179,12 +185,15 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
             {
                 // At zero the shared object is disposed and cleared, so a later Process
                 // constructor builds a new one.
-                if (--_RefCount <= 0)
+                lock (_RefCountLock)
                 {
-                    if (_InternalProcess != null)
+                    if (--_RefCount <= 0)
                     {
-                        _InternalProcess.Dispose();
-                        _InternalProcess = null;
+                        if (_InternalProcess != null)
+                        {
+                            _InternalProcess.Dispose();
+                            _InternalProcess = null;
+                        }
                     }
                 }
                 _isDisposed = true;
@@ -230,7 +239,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 
         public WeldSystem ActiveWeldSystem
         {
-            get { return _activeWeldSystem; }
+            get { lock (_changeActiveWeldSystemLock) { return _activeWeldSystem; } }
             set { _activeWeldSystem = value; }
         }
 
@@ -507,7 +516,10 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                     UpdateActiveWeldSystem(false);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Diag.Debug.WriteLine(ex, this, "_IOUnitState_Changed");
+            }
         }
         
         /// <summary>

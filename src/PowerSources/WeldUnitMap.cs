@@ -146,14 +146,14 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
         /// <summary>
         /// The list is re-sorted on every add so the indexer and the enumerator always follow
         /// CompareTo order. Adding a second entry with the same unit and system number throws from
-        /// the dictionary after the list has already been changed.
+        /// the dictionary before the list is changed.
         /// </summary>
         internal void Add(WeldSystemDefinition item)
         {
+            _weldSystemDictionary.Add(GetWSUHashKey(item.MechUnit, item.SystemNo), item);
+
             _weldSystems.Add(item);
             _weldSystems.Sort();
-
-            _weldSystemDictionary.Add(GetWSUHashKey(item.MechUnit, item.SystemNo), item);
         }
     }
 
