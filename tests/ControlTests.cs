@@ -91,6 +91,13 @@ namespace DRAVEVIO.Robotics.AW.Tests
                 splash.CenterForm();
                 Assert.Equal(new Point(10, 82), splash.Location);
                 Assert.True(Ui.CountPixels(Ui.Render(splash), c => c.R < 80 && c.B < 80) > 20);
+
+                // A message of several lines starts each line inside the margin.
+                splash.Text = string.Join(" ", Enumerable.Repeat("The power source was updated and restarted.", 6));
+                Bitmap picture = Ui.Render(splash);
+                Predicate<int> inked = x => Enumerable.Range(3, 194).Any(y => picture.GetPixel(x, y).R < 80);
+                Assert.Contains(Enumerable.Range(20, 20), inked);
+                Assert.DoesNotContain(Enumerable.Range(3, 15), inked);
                 splash.CloseMe();
                 Assert.Null(splash.Parent);
             }
@@ -140,6 +147,9 @@ namespace DRAVEVIO.Robotics.AW.Tests
                 menu.Clear();
                 Assert.Null(menu.SelectedItem);
                 Assert.Empty(menu.Controls);
+                menu.AddItem(weld);
+                menu.DroppedDown = true;
+                Assert.Same(weld, menu.SelectedItem);
             }
         }
     }
@@ -159,6 +169,11 @@ namespace DRAVEVIO.Robotics.AW.Tests
                 int[] xs = Enumerable.Range(0, 100).Where(x => Enumerable.Range(0, 40).Any(y => picture.GetPixel(x, y).R > 200 && picture.GetPixel(x, y).B < 80)).ToArray();
                 Assert.NotEmpty(xs);
                 Assert.InRange((xs.First() + xs.Last()) / 2, 45, 55);
+
+                // The layout collapses the label and gives its size back.
+                label.Height = 0;
+                label.Height = 40;
+                Assert.Equal(Color.Blue.ToArgb(), Ui.Render(label).GetPixel(2, 2).ToArgb());
             }
         }
     }

@@ -33,9 +33,12 @@ namespace DRAVEVIO.Robotics.AW.Tests
         public readonly ScheduleInformationList Schedules = new ScheduleInformationList();
         public readonly List<string> Calls = new List<string>();
         public ScheduleEditor Editor;
+        public bool ReadFails, EditFails;
 
         protected override bool UpdateSchedules()
         {
+            if (ReadFails)
+                return false;
             Schedules.Sort((a, b) => a.StartNumber - b.StartNumber);
             DisplaySchedules(Schedules);
             return true;
@@ -65,6 +68,8 @@ namespace DRAVEVIO.Robotics.AW.Tests
         protected override bool EditSchedule(ScheduleInformation schedule)
         {
             Calls.Add("edit " + schedule);
+            if (EditFails)
+                throw new InvalidOperationException("The schedule cannot be read.");
             Editor = new ScheduleEditor { Bounds = MainPanel.Bounds, Parent = this };
             Editor.Closed += _dataModifierView_Closed;
             Editor.BringToFront();
@@ -197,6 +202,25 @@ namespace DRAVEVIO.Robotics.AW.Tests
 
             Ui.Click(_dialog, "Edit");
             Assert.Equal(new[] { "edit 2-4", "edit 2-4" }, _dialog.Calls);
+        }
+
+        [Fact]
+        public void AFailedEditOrReadLeavesTheListFollowingTheProgramAndCloseWorking()
+        {
+            _dialog.EditFails = true;
+            Ui.Click(_dialog, "Edit");
+            _dialog.Schedules.Add(new ScheduleInformation(9));
+            SimulatedController.SetExecutionStatus(ExecutionStatus.Stopped);
+            Ui.Pump();
+            Assert.Equal(new[] { "1", "2-4", "7", "9" }, _dialog.Shown);
+
+            Ui.Click(_dialog, "New");
+            _dialog.ReadFails = true;
+            SimulatedController.SetExecutionStatus(ExecutionStatus.Stopped);
+            Ui.Pump();
+            Ui.Click(_dialog.Pad, "Cancel");
+            Assert.False(Enabled("New") || Enabled("Edit"));
+            Assert.True(Enabled("Close"));
         }
 
         [Fact]

@@ -53,16 +53,15 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
 			float x;
 			float y;
 			// Estimates how many wrapped lines the text needs so the block can be centred
-			// vertically. Example: text 1500 px wide in 620 px gives 3 lines.
-			int parts = (int)(sizText.Width / Width ) + 1;
+			// vertically. Example: text 1500 px wide in 580 px between the margins gives 3 lines.
+			int parts = (int)(sizText.Width / (Width - Margin*2) ) + 1;
 			y = (Height - sizText.Height * parts)/2;
 
 			// Use standard alignments
 			if( TextAlign == ContentAlignment.TopCenter )
 			{
-				// Centres on the single-line width. When the text wraps this goes negative, and
-				// the draw rectangle starts left of the control.
-				x = (Width - sizText.Width)/2;
+				// Centres on the single-line width; text wider than that starts at the margin.
+				x = System.Math.Max(Margin, (Width - sizText.Width)/2);
 			}
 			else if( TextAlign == ContentAlignment.TopRight)
 			{

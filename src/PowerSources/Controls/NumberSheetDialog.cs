@@ -200,6 +200,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
         if (schedule != null)
         {
           _schedulesListView.SelectedIndex = existingSchedules.IndexOf(schedule);
+          _oldSelectedIndex = _schedulesListView.SelectedIndex;
         }
       }
       _schedulesListView.ResumeLayout();
@@ -233,6 +234,8 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
         _duplicateMenuItem.Enabled = false;
         _editMenuItem.Enabled = false;
         _schedulesListView.Enabled = false;
+        // Close stays disabled only while the keypad is open.
+        base.ActionItem.Enabled = (_inputMode == InputMode.NoInput);
         return;
       }
 
@@ -347,8 +350,11 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
         _controller.Rapid.ExecutionStatusChanged -= new ExecutionStatusChangedEventHandler(Rapid_ExecutionStatusChanged);
         EditSchedule(SelectedScheduleInformation);
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        // The editor did not open, so nothing else attaches the refreshes again.
+        _controller.Rapid.ExecutionStatusChanged += new ExecutionStatusChangedEventHandler(Rapid_ExecutionStatusChanged);
+        Debug.WriteLine(ex, this, "ShowEditScheduleView");
       }
     }
 

@@ -132,12 +132,13 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
             }
             set
             {
-                // Enabling first lets the Enabled setter clear the pressed and disabled look from
-                // the old selected item. Setting it false again moves that look to the new one.
-                bool wasDisabled = !this.Enabled;    // Remember.
-                this.Enabled = true;                    // Allow manipulation.
+                // An item not in the list is ignored. Enabling first lets the Enabled setter clear
+                // the pressed and disabled look from the old selected item. Setting it false again
+                // moves that look to the new one.
                 int index = _items.IndexOf(value);
                 if (index < 0) return;
+                bool wasDisabled = !this.Enabled;    // Remember.
+                this.Enabled = true;                    // Allow manipulation.
                 _selectedIndex = index;
                 UpdateItemPositions();
                 if (wasDisabled) this.Enabled = false;
@@ -168,6 +169,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
             Enabled = true;
             _items.Clear();
             Controls.Clear();
+            _selectedIndex = 0;
         }
 
         /// <summary>

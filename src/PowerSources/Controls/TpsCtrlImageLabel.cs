@@ -156,9 +156,10 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
                 _backBufferImage.Dispose();
                 _backBufferImage = null;
             }
-            // Rebuilt at every resize to match the control size. new Bitmap throws
-            // ArgumentException when Width or Height is zero.
-            _backBufferImage = new Bitmap(Width, Height);
+            // Rebuilt at every resize to match the control size. With no width or height there is
+            // no buffer, as new Bitmap would throw ArgumentException.
+            if (Width > 0 && Height > 0)
+                _backBufferImage = new Bitmap(Width, Height);
 
             Invalidate();
         }
