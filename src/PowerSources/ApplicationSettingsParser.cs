@@ -113,8 +113,6 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 			try
 			{
 				Settings settings = new Settings();
-			
-				var readValues	 = new Dictionary<string, string>();
 
 				// Read the file
 				//
@@ -134,7 +132,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 			}
 			catch (Exception ex)
 			{
-				DRAVEVIO.Robotics.AW.Diagnostics.Debug.WriteLine(ex, this, "ReadAttributeKeyValues");
+				DRAVEVIO.Robotics.AW.Diagnostics.Debug.WriteLine(ex, this, "ReadSettings");
 				throw ex;
 			}
 		}
@@ -152,7 +150,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 				// map and so is also written by Save.
 				if (!_powerSourceAppSettingsFromIdString.TryGetValue(id, out config) || config == null)
 				{
-					 DRAVEVIO.Robotics.AW.Diagnostics.Debug.WriteLine(null, this, "Load", "Config does not exist. New config entry will be created. psCode=" + powerSourceCode + " prodCode=" + productCode);
+					 DRAVEVIO.Robotics.AW.Diagnostics.Debug.WriteLine(null, this, "GetConfig", "Config does not exist. New config entry will be created. psCode=" + powerSourceCode + " prodCode=" + productCode);
 					config = new PowerSourceApplicationSettings();
 					config.PowerSourceCode = powerSourceCode.ToString();
 					config.ProductCode = productCode.ToString();
@@ -175,22 +173,22 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 				// before the error.
 				_powerSourceAppSettingsFromIdString.Clear();
 
-				using (XmlReader appWindowsXmlReader = new XmlTextReader(fileName))
+				using (XmlReader xmlReader = new XmlTextReader(fileName))
 				{
-					if (appWindowsXmlReader != null)
+					if (xmlReader != null)
 					{
-						while (appWindowsXmlReader.Read())
+						while (xmlReader.Read())
 						{
 							// Element
-							if (appWindowsXmlReader.NodeType == XmlNodeType.Element)
+							if (xmlReader.NodeType == XmlNodeType.Element)
 							{
-								switch (appWindowsXmlReader.Name)
+								switch (xmlReader.Name)
 								{
 									case "PowerSource":
 										// ReadSubtree confines each parse to one PowerSource
 										// element, so its nested Key elements cannot be read as
 										// top-level ones.
-										ParseXmlPowerSourceNode(appWindowsXmlReader.ReadSubtree());
+										ParseXmlPowerSourceNode(xmlReader.ReadSubtree());
 										break;
 
 									default:
@@ -216,12 +214,10 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 			{
 				if(reader != null)
 				{
-					PowerSourceApplicationSettings powerSourceConfig = new PowerSourceApplicationSettings();
 					reader.MoveToContent();
 
-					// The object created above is replaced here; only the codes come from the
-					// PowerSource attributes.
-					powerSourceConfig = ReadPowerSourceConfig(reader); 
+					// Only the codes come from the PowerSource attributes.
+					PowerSourceApplicationSettings powerSourceConfig = ReadPowerSourceConfig(reader);
 
 					while (reader.Read())
 					{
@@ -275,7 +271,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 			}
 			catch(Exception ex)
 			{
-				DRAVEVIO.Robotics.AW.Diagnostics.Debug.WriteLine(ex, this, "ReadPowerSourceInfo");
+				DRAVEVIO.Robotics.AW.Diagnostics.Debug.WriteLine(ex, this, "ReadPowerSourceConfig");
 				throw ex;
 			}
 		}
@@ -291,50 +287,50 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 				XmlWriterSettings settings = new XmlWriterSettings();
 				settings.Indent = true;
 
-				using (XmlWriter htmlWriter = XmlWriter.Create(fileName, settings))
+				using (XmlWriter xmlWriter = XmlWriter.Create(fileName, settings))
 				{
-					htmlWriter.WriteStartElement("ArcitecAppConfig");
+					xmlWriter.WriteStartElement("ArcitecAppConfig");
 
-					foreach (PowerSourceApplicationSettings powerSuorceConfig in _powerSourceAppSettingsFromIdString.Values)
+					foreach (PowerSourceApplicationSettings powerSourceConfig in _powerSourceAppSettingsFromIdString.Values)
 					{
-						htmlWriter.WriteStartElement("PowerSource");
-						htmlWriter.WriteAttributeString("powerSourceCode",powerSuorceConfig.PowerSourceCode); 
-						htmlWriter.WriteAttributeString("productCode", powerSuorceConfig.ProductCode); 
+						xmlWriter.WriteStartElement("PowerSource");
+						xmlWriter.WriteAttributeString("powerSourceCode",powerSourceConfig.PowerSourceCode); 
+						xmlWriter.WriteAttributeString("productCode", powerSourceConfig.ProductCode); 
 						
-						foreach (ViewGroup viewGroup in powerSuorceConfig.ViewGroups)
+						foreach (ViewGroup viewGroup in powerSourceConfig.ViewGroups)
 						{
-							htmlWriter.WriteStartElement("ViewGroup");
-							htmlWriter.WriteAttributeString("name", viewGroup.Name);
+							xmlWriter.WriteStartElement("ViewGroup");
+							xmlWriter.WriteAttributeString("name", viewGroup.Name);
 							if (viewGroup.ReadOnly)
 							{
-								htmlWriter.WriteAttributeString("ReadOnly", bool.TrueString);
+								xmlWriter.WriteAttributeString("ReadOnly", bool.TrueString);
 							}
 							foreach (string visibleKey in viewGroup.VisibleKeys)
 							{
-								htmlWriter.WriteStartElement("Key");
-								htmlWriter.WriteString(visibleKey);
-								htmlWriter.WriteEndElement();
+								xmlWriter.WriteStartElement("Key");
+								xmlWriter.WriteString(visibleKey);
+								xmlWriter.WriteEndElement();
 							}
-							htmlWriter.WriteEndElement();
+							xmlWriter.WriteEndElement();
 						}
 
-						htmlWriter.WriteStartElement("Tuning");
-						foreach (string tuningKey in powerSuorceConfig.TuningKeys)
+						xmlWriter.WriteStartElement("Tuning");
+						foreach (string tuningKey in powerSourceConfig.TuningKeys)
 						{
-							htmlWriter.WriteElementString("Key", tuningKey);
+							xmlWriter.WriteElementString("Key", tuningKey);
 						}
-						htmlWriter.WriteEndElement();
+						xmlWriter.WriteEndElement();
 
-						htmlWriter.WriteStartElement("AdvancedUI");
-						foreach (var setting in powerSuorceConfig.Settings)
+						xmlWriter.WriteStartElement("AdvancedUI");
+						foreach (var setting in powerSourceConfig.Settings)
 						{
 							// A null setting value throws here and makes Save return false.
-							htmlWriter.WriteAttributeString(setting.Name, setting.Value.ToString());
+							xmlWriter.WriteAttributeString(setting.Name, setting.Value.ToString());
 						}
-						htmlWriter.WriteEndElement();
-						htmlWriter.WriteEndElement();
+						xmlWriter.WriteEndElement();
+						xmlWriter.WriteEndElement();
 					}
-					htmlWriter.WriteEndDocument();
+					xmlWriter.WriteEndDocument();
 				}
 				return true;
 			}
