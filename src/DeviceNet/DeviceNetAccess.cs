@@ -552,15 +552,15 @@ namespace DRAVEVIO.Robotics.AW.DeviceNet
     {
       try
       {
-        byte[] buffer1,buffer2;
-        PackDNHeader(serviceCode,path, data,out buffer1);
-        SendAndReceive(buffer1,out buffer2);
+        byte[] sendBuffer, receiveBuffer;
+        PackDNHeader(serviceCode,path, data,out sendBuffer);
+        SendAndReceive(sendBuffer,out receiveBuffer);
         
         // In 6.5 the MessageInfo is always in the first position of the byte array
-        int length = buffer2.Length-1;
+        int length = receiveBuffer.Length-1;
         // Example: a 3-byte reply yields 2 payload bytes, which passes a bytesToRead of 2.
         byte[] receivedData = new byte[length];
-        Array.Copy(buffer2,1,receivedData,0,length);
+        Array.Copy(receiveBuffer,1,receivedData,0,length);
         
         // A positive bytesToRead must match the payload exactly; any other length is rejected as
         // an unknown format.

@@ -31,13 +31,13 @@ namespace DRAVEVIO.Robotics.AW.Devices
       {
         // Renaming an open device closes and reopens it, so the new name takes effect. A closed
         // device only stores the name.
-        bool tempIsOpen = _opened;
+        bool wasOpen = _opened;
         if (_opened)
         {
           Close();
         }
         _deviceName = value;
-        if (tempIsOpen)
+        if (wasOpen)
         {
           Open();
         }

@@ -146,7 +146,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 		{
 			try
 			{
-				List<string> histMaps = new List<string>();
+				List<string> signalNames = new List<string>();
 
 				// List copy used only for IndexOf on the device map read from each signal.
 				List<string> unitMapList = new List<string>(unitMaps);
@@ -157,7 +157,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 				//
 				for (int i = 0; i < unitMaps.Length; i++)
 				{
-					histMaps.Add(string.Empty);
+					signalNames.Add(string.Empty);
 				}
 
 				// Loop all signals and add them to the correct position in the
@@ -175,13 +175,13 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 
 							if (index >= 0)
 							{
-								histMaps[index] = signal.Name;
+								signalNames[index] = signal.Name;
 							}
 						} // if (ReadProperty(EioTypeName.EioSignal, signal.Name, "Device") == ioUnitName)
 					}
 				} // foreach (DRAVEVIO.Robotics.Controllers.IOSystemDomain.Signal signal in signalArray)
 
-				return histMaps;
+				return signalNames;
 			}
 			catch (Exception ex)
 			{

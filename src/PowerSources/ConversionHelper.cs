@@ -32,14 +32,12 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 
         
 
-        int precision = _MaxPrecision;
-
         decimal dNumber = (decimal)(conversionFactor * value);
         // Counts the integer digits; TrimStart makes 0 count as none. Example: 10 m/min to mm/s
         // gives 166.666..., which has 3 digits, so it is scaled by 10^2, rounded to 16667 and
         // scaled back to 166.67. Values below 1 keep 5 decimals, e.g. 0.123456 gives 0.12346.
         int currentPrecision = ((int)dNumber).ToString().TrimStart(new char[] { '0' }).Length;
-        int precisionDiff = Math.Abs(precision - currentPrecision);
+        int precisionDiff = Math.Abs(_MaxPrecision - currentPrecision);
         dNumber = dNumber * (decimal)Math.Pow(10, precisionDiff);
         // decimal.Round without a mode rounds midpoints to even.
         dNumber = decimal.Round(dNumber, 0);

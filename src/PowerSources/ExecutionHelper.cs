@@ -212,7 +212,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                         // false.
                         if (!string.IsNullOrEmpty(taskName))
                         {
-                            _activeTask = _controller.Rapid.GetTask(_process.ActiveWeldSystem.Definition.TaskName);
+                            _activeTask = _controller.Rapid.GetTask(taskName);
                         }
                     }
 
@@ -310,7 +310,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
             }
             catch (Exception e)
             {
-                Debug.WriteLine(e, this, "OnExecutionChanged");
+                Debug.WriteLine(e, this, "OnProductionModeChanged");
             }
         }
 

@@ -4,7 +4,6 @@ using DRAVEVIO.Robotics.Controllers.FileSystemDomain;
 using System;
 using System.IO;
 using System.Reflection;
-using System.Text;
 using DclController = DRAVEVIO.Robotics.Dcl.Controller;
 
 namespace DRAVEVIO.Robotics.AW.PowerSources
@@ -115,10 +114,10 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
         // A missing local file returns false without touching the controller.
         if (System.IO.File.Exists(localFile))
         {
-          string tempFilename;
+          string fileName;
           string dirName;
 
-          SplitRemoteFile(remoteFile, out dirName, out tempFilename);
+          SplitRemoteFile(remoteFile, out dirName, out fileName);
           // If the remote directory is missing and createDirectory is false, nothing is sent and
           // false is returned.
           if (!_controller.FileSystem.Exists(dirName))
@@ -248,17 +247,12 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
     /// <returns></returns>
     public static string GetAssemblyDirectory(Assembly assembly)
     {
-      StringBuilder assyDir = 
-        new StringBuilder(
-        Path.GetDirectoryName(assembly.GetName().CodeBase));
-
-      string structPath = assyDir.ToString();
+      string directory = Path.GetDirectoryName(assembly.GetName().CodeBase);
       // Removes "file:" plus the one separator after it (six characters in all) before making the
       // path absolute.
-      if (structPath.StartsWith(@"file:"))
-        structPath = structPath.Remove(0, 6);
-      structPath = Path.GetFullPath(structPath);
-      return structPath;
+      if (directory.StartsWith(@"file:"))
+        directory = directory.Remove(0, 6);
+      return Path.GetFullPath(directory);
     }
 
     #region IDisposable Members

@@ -44,30 +44,28 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
     /// <returns></returns>
     public string FormatAsCsv(int columns, List<string> items)
     {
-      FormattingStyleFlags csvFormat = FormattingStyleFlags.None;
-
       //If any of the items in the list contains the CSV separator.
       //Tests ';' and ','; Add 'quote' to the items already delimited.
       for (int i = 0; i < items.Count; i++)
       {
         // Items must not be null here, unlike in Format, which skips them. The caller's list is
         // changed in place: quoted items replace the originals.
-        string test = items[i];
+        string item = items[i];
 
-        if (test.IndexOfAny(new char[] { ';', ',' }) >= 0)
+        if (item.IndexOfAny(new char[] { ';', ',' }) >= 0)
         {
           // Items that already start and end with a quote are left as they are.
-          if (!test.StartsWith("\"") ||
-              !test.EndsWith("\""))
+          if (!item.StartsWith("\"") ||
+              !item.EndsWith("\""))
           {
             items.RemoveAt(i);
-            items.Insert(i, string.Format("\"{0}\"", test));
+            items.Insert(i, string.Format("\"{0}\"", item));
           }
         }
       }
       // Uses the None style, so every item, empty or not, is followed by ";" and the columns stay
       // aligned.
-      return Format(csvFormat, columns, ";", items);
+      return Format(FormattingStyleFlags.None, columns, ";", items);
     }
 
     /// <summary>

@@ -219,7 +219,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                 // Released in reverse order of creation.
                 if (_dclIO != null)
                 {
-                    ((DRAVEVIO.Robotics.Dcl.DclBase)_dclIO).Dispose();
+                    _dclIO.Dispose();
                     _dclIO = null;
                 }
 

@@ -106,8 +106,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
             // unmapped.
             for (int i = 1; i <= 4; i++)
             {
-              object obj = savedTasksData.ReadItem(i);
-              string task = obj.ToString().Trim('\"');
+              string task = savedTasksData.ReadItem(i).ToString().Trim('\"');
               if (task != null && task != "")
               {
                 taskNameToRobIndex.Add(task, i);
@@ -155,9 +154,9 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
             ArrayData unitTypeToRobIndexMap = (ArrayData)unitTypeData.Value;
             for (int robIndex = 1; robIndex <= 4; robIndex++)
             {
-              string url, taskName;
+              string mechUnitName, taskName;
               // Robots lacking either a mechanical unit name or a task are left out of the map.
-              if (robIndexToMechName.TryGetValue(robIndex, out url) && robIndexToTask.TryGetValue(robIndex, out taskName))
+              if (robIndexToMechName.TryGetValue(robIndex, out mechUnitName) && robIndexToTask.TryGetValue(robIndex, out taskName))
               {
                 // Numbers this robot's definitions from 0; it advances only once the configuration
                 // reads for a system succeed.
@@ -186,7 +185,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                       //Read productCode property from device
                       unitProductCode = configDbHelper.ReadProperty(ConfigurationDatabaseHelper.EioTypeName.EioUnit, deviceIoTypeName, "ProductCode");
                     }
-                    WeldSystemDefinition systemDefinition = new WeldSystemDefinition(url, taskName, index++, systemIndex, procName, deviceIoTypeName, unitVendorID, unitProductCode, procUnitName);
+                    WeldSystemDefinition systemDefinition = new WeldSystemDefinition(mechUnitName, taskName, index++, systemIndex, procName, deviceIoTypeName, unitVendorID, unitProductCode, procUnitName);
 
                     //Add to global configuration
                     map.Add(systemDefinition);

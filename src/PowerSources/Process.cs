@@ -274,8 +274,8 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
             try
             {
                 _controller = new Controller();
-                MotionSystem mTSystemFacade = _controller.MotionSystem;
-                MechanicalUnitCollection mechanicalUnits = mTSystemFacade.GetMechanicalUnits();
+                MotionSystem motionSystem = _controller.MotionSystem;
+                MechanicalUnitCollection mechanicalUnits = motionSystem.GetMechanicalUnits();
                 foreach (MechanicalUnit mUnit in mechanicalUnits)
                 {
                     // Each unit is disposed right after its Task and Name are read.
@@ -491,7 +491,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
             try
             {
                 WeldSystemDefinition newWeldSystem;
-                bool OnActiveWeldSystemStateChanged = false;
+                bool stateChanged = false;
 
                 lock (_changeActiveWeldSystemLock)
                 {
@@ -500,15 +500,15 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
                     {
                         // The flag is true only on a transition: running goes to Connected, stopped
                         // goes to Disconnected. A repeat of the current state does nothing.
-                        OnActiveWeldSystemStateChanged = running ? _activeWeldSystem.IoState != IOState.Connected : _activeWeldSystem.IoState != IOState.Disconnected;
+                        stateChanged = running ? _activeWeldSystem.IoState != IOState.Connected : _activeWeldSystem.IoState != IOState.Disconnected;
                         // The state is written through the field. Assigning a member of the struct
                         // returned by the property would not compile.
-                        if (OnActiveWeldSystemStateChanged)
+                        if (stateChanged)
                             _activeWeldSystem.IoState = running ? IOState.Connected : IOState.Disconnected;
                     }
                 }
 
-                if (OnActiveWeldSystemStateChanged)
+                if (stateChanged)
                 {
                     // The update rebuilds ActiveWeldSystem with the state the matching plugin
                     // reports. The value written above therefore only decides whether this update

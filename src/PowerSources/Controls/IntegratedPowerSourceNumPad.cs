@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Data;
 using System.Windows.Forms;
 
 namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
@@ -49,10 +48,10 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
 		/// </summary>
 		public IntegratedPowerSourceNumPad()
 		{
-			InitalizeComponent();
+			InitializeComponent();
 		}
 
-		private void InitalizeComponent()
+		private void InitializeComponent()
 		{
 			_headerLabel			= new System.Windows.Forms.Label();
 			_targetTextBox			= new System.Windows.Forms.TextBox();

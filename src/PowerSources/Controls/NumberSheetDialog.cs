@@ -109,10 +109,10 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
     {
       _numPad = new IntegratedPowerSourceNumPad();
 
-      _newMenuItem = new MenuItem { };
-      _deleteMenuItem = new MenuItem { };
-      _duplicateMenuItem = new MenuItem { };
-      _editMenuItem = new MenuItem { };
+      _newMenuItem = new MenuItem();
+      _deleteMenuItem = new MenuItem();
+      _duplicateMenuItem = new MenuItem();
+      _editMenuItem = new MenuItem();
 
       _schedulesListView = new ListView { Parent = MainPanel };
 

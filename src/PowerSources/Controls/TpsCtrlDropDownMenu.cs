@@ -192,8 +192,7 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
             }
             else
             {
-                int count = _items.Count;
-                _listHeight = _itemHeight * count; 
+                _listHeight = _itemHeight * _items.Count; 
             }
             // The nth item lands n - 1 rows down, e.g. the third 30 px item at y 60.
             item.Location = new Point(0, _listHeight - _itemHeight);
@@ -429,15 +428,15 @@ namespace DRAVEVIO.Robotics.AW.PowerSources.Controls
             int numRows = 1;
             // E.g. a 100 px wide image gives maxWidth 92. Text measuring 200 px needs ceil(200 /
             // 92) = 3 rows, capped at 4 and at the word count, so two words give 2 rows.
-            const int therest = 8;                  //Number of pixels to leave margin for on both sides
-            int maxWidth = _upImage.Width - therest;
+            const int margin = 8;                   //Number of pixels to leave margin for on both sides
+            int maxWidth = _upImage.Width - margin;
             if (measure.Width > maxWidth)
             {
                 numRows = (int)Math.Ceiling(measure.Width / maxWidth);
                 if (numRows > 4)
                     numRows = 4;
-                int e = _text.Split(' ').Length;
-                numRows = e <= numRows ? e : numRows;
+                int wordCount = _text.Split(' ').Length;
+                numRows = wordCount <= numRows ? wordCount : numRows;
             }
             // Rows are 13 px and the text box ends at y 72, e.g. 2 rows give a box from y 46 that
             // is 26 px tall. On the down image the box sits 3 px lower and further right, shifting
