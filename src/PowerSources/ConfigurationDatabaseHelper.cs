@@ -203,14 +203,14 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 
 				String ioDoUrl = string.Format(EquipIODOUrlFormat, _config.Read( new String[] {propUrl}) );
 
-				String transSigUrl = _config.Read(new String[] { ioDoUrl });
+				String ioDoName = _config.Read(new String[] { ioDoUrl });
 
 				String ret;
 
 				switch (signalType)
 				{
 					case EquipmentClassSignalTypes.DoWeldOn:
-						ret = _config.Read(new String[] { String.Format(EquipWeldOnUrlFormat, transSigUrl) });
+						ret = _config.Read(new String[] { String.Format(EquipWeldOnUrlFormat, ioDoName) });
 						break;
 	
 					default:

@@ -173,19 +173,19 @@ namespace DRAVEVIO.Robotics.AW.PowerSources
 
                     //Read property DoWeldOn
                     string signalNameDoWeldOn = configDbHelper.GetSignalNameFromEqClass(robIndex, systemIndex, ConfigurationDatabaseHelper.EquipmentClassSignalTypes.DoWeldOn);
-                    string deviceIoTypeName = "", unitVendorID = "", unitProductCode = "";
+                    string deviceName = "", unitVendorID = "", unitProductCode = "";
                     // Without a DoWeldOn signal, the device name, vendor ID and product code stay
                     // empty strings.
                     if (signalNameDoWeldOn != null && signalNameDoWeldOn != "")
                     {
                       //Read device name parameter for DoWeldOn
-                      deviceIoTypeName = configDbHelper.ReadProperty(ConfigurationDatabaseHelper.EioTypeName.EioSignal, signalNameDoWeldOn, "Device");
+                      deviceName = configDbHelper.ReadProperty(ConfigurationDatabaseHelper.EioTypeName.EioSignal, signalNameDoWeldOn, "Device");
                       //Read vendorID property from device 
-                      unitVendorID = configDbHelper.ReadProperty(ConfigurationDatabaseHelper.EioTypeName.EioUnit, deviceIoTypeName, "VendorId");
+                      unitVendorID = configDbHelper.ReadProperty(ConfigurationDatabaseHelper.EioTypeName.EioUnit, deviceName, "VendorId");
                       //Read productCode property from device
-                      unitProductCode = configDbHelper.ReadProperty(ConfigurationDatabaseHelper.EioTypeName.EioUnit, deviceIoTypeName, "ProductCode");
+                      unitProductCode = configDbHelper.ReadProperty(ConfigurationDatabaseHelper.EioTypeName.EioUnit, deviceName, "ProductCode");
                     }
-                    WeldSystemDefinition systemDefinition = new WeldSystemDefinition(mechUnitName, taskName, index++, systemIndex, procName, deviceIoTypeName, unitVendorID, unitProductCode, procUnitName);
+                    WeldSystemDefinition systemDefinition = new WeldSystemDefinition(mechUnitName, taskName, index++, systemIndex, procName, deviceName, unitVendorID, unitProductCode, procUnitName);
 
                     //Add to global configuration
                     map.Add(systemDefinition);
